@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using Borland.Delphi;
-using Borland.Delphi.Units;
 using BorlandProjectSettings;
 using Options;
 using Visibles;
