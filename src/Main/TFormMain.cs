@@ -817,7 +817,7 @@ namespace Main
 			            TmpList[i] = Paths[i].Replace(" ", "");
 			
 			        for (int i = 0; i < Paths.Length; i++)
-			            if (TmpList[i].LastIndexOf(Target, AppPath.Length) >= 0) 
+			            if (TmpList[i].IndexOf(Target, AppPath.Replace(" ", "").Length) >= 0) 
 			                return Paths[i];
 			    }
 			}
