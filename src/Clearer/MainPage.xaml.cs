@@ -267,7 +267,7 @@ namespace Clearer
             // document.
             FileIoUtil.writeDataAsXml<List<TaskListData>>(DATA_FILENAME, data, System.IO.FileMode.Create);
 
-            string tileFilename = "/tile icon.png";
+            string tileFilename = "/Shared/ShellContent/tile icon.png";
             {
                 // Renders the tileImgSaver element, with the tile labels just filled in, to a
                 // bitmap that becomes the tile image.
