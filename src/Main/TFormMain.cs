@@ -573,7 +573,12 @@ namespace Main
 		                    {
 		                        try
 		                            {
-		                                System.IO.File.Delete(FileName);
+		                                // With no filters, subfolders are listed as plain paths
+		                                // too. Such a folder goes once its checked entries are gone.
+		                                if (System.IO.Directory.Exists(FileName))
+		                                    System.IO.Directory.Delete(FileName);
+		                                else
+		                                    System.IO.File.Delete(FileName);
 		
 		                                this.PathTable.Remove(this.ListFile.Items[i].Text.ToUpper());
 		                                this.ListFile.Items.RemoveAt(i);

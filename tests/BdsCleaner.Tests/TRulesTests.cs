@@ -54,19 +54,24 @@ namespace BdsCleaner.Tests
 			Assert.Equal("", TFormHarness.Call(typeof(Main.TFormMain), "OpenDirectory_GetAppDataPath", Root, "Eta"));
 		}
 
+		/// <summary>
+		/// With no filters a subfolder is listed as a plain path: it goes with its entries, and
+		/// stays checked while an unchecked entry keeps it from being deleted.
+		/// </summary>
 		[Fact]
 		public void EntryWhoseDeleteFailsStaysChecked()
 		{
-			string Folder = TFormHarness.MakeTree("a.pas", "sub/b.dcu");
+			string Folder = TFormHarness.MakeTree("a.pas", "sub/b.dcu", "keep/c.dcu");
 
 			using (TFormHarness Harness = new TFormHarness("<TOptions><Filters></Filters></TOptions>"))
 			{
 				Harness.Drop(Folder);
+				Harness.ListFile.Items.Cast<ListViewItem>().First(Item => Item.Text.EndsWith("c.dcu")).Checked = false;
 				TFormHarness.OnDialog("TFormConfirm", Dialog => Dialog.DialogResult = DialogResult.OK);
 				Harness.Click("ItemClear");
 
-				Assert.Equal(new[] { "+sub" }, Harness.Entries(Folder));
-				Assert.Equal(new[] { Path.Combine(Folder, "sub") }, Directory.GetFileSystemEntries(Folder));
+				Assert.Equal(new[] { "+keep", "keep/c.dcu" }, Harness.Entries(Folder));
+				Assert.Equal(new[] { Path.Combine(Folder, "keep") }, Directory.GetFileSystemEntries(Folder));
 			}
 		}
 	}
