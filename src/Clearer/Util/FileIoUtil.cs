@@ -77,10 +77,12 @@ namespace Clearer.Util
                 }
 
                 WriteableBitmap wb = new WriteableBitmap(bitmap);
-                IsolatedStorageFileStream fs = isolatedStorage.CreateFile(fileName);
-                // The output size is the source's own pixel size; orientation 0, quality 1 to 100.
-                wb.SaveJpeg(fs, bitmap.PixelWidth, bitmap.PixelHeight, 0, quality);
-                fs.Close();
+                using (IsolatedStorageFileStream fs = isolatedStorage.CreateFile(fileName))
+                {
+                    // The output size is the source's own pixel size; orientation 0, quality 1 to 100.
+                    wb.SaveJpeg(fs, bitmap.PixelWidth, bitmap.PixelHeight, 0, quality);
+                    fs.Close();
+                }
             }
         }
 
@@ -94,10 +96,12 @@ namespace Clearer.Util
                 }
 
                 WriteableBitmap wb = new WriteableBitmap(bitmap);
-                IsolatedStorageFileStream fs = isolatedStorage.CreateFile(fileName);
-                // Quality is fixed at 85.
-                wb.SaveJpeg(fs, bitmap.PixelWidth, bitmap.PixelHeight, 0, 85);
-                fs.Close();
+                using (IsolatedStorageFileStream fs = isolatedStorage.CreateFile(fileName))
+                {
+                    // Quality is fixed at 85.
+                    wb.SaveJpeg(fs, bitmap.PixelWidth, bitmap.PixelHeight, 0, 85);
+                    fs.Close();
+                }
             }
         }
 
