@@ -426,6 +426,8 @@ namespace Clearer
                 // The bitmap is taken from the rendered image element, so the saved JPG has the
                 // element's size, not the photo's.
                 WriteableBitmap wb = new WriteableBitmap(bkgrdImg, null);
+                // The photo is drawn into wb by now, so its stream is no longer needed.
+                ev.ChosenPhoto.Close();
 
                 // The previous photo file is removed before the new name is set, so each list
                 // keeps at most one image file.
