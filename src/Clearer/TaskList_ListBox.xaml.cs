@@ -632,7 +632,7 @@ namespace Clearer
                 e.Handled = true;
 
                 // Do zoom in/out stuff here
-                double newScale = Math.Min((lastDraggedYDist + e.VerticalChange) / itemHeight, 1);
+                double newScale = Math.Max(Math.Min((lastDraggedYDist + e.VerticalChange) / itemHeight, 1), 0);
                 lastDraggedYDist += e.VerticalChange;
                 TransformUtil.setScaleY(newItem, newScale);
                 // Rotation runs from -90 degrees at scale 0 to flat at scale 1, so the item

@@ -619,7 +619,7 @@ namespace Clearer
 
                 // One item height of pull opens the row fully; 40 pixels with itemHeight 80 gives
                 // half scale and -45 degrees of tilt.
-                double factorY = Math.Min((lastDraggedYDist + e.VerticalChange) / itemHeight, 1);
+                double factorY = Math.Max(Math.Min((lastDraggedYDist + e.VerticalChange) / itemHeight, 1), 0);
                 lastDraggedYDist += e.VerticalChange;
 
                 TransformUtil.setScaleY(newItem, factorY);
