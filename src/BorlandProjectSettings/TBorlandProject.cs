@@ -11,11 +11,11 @@ namespace BorlandProjectSettings
 	[System.Xml.Serialization.XmlRoot("BorlandProject")]
 	public class TBorlandProject : Commons.TSettingsObject
 	{
-		public class x : Commons.TSettingsObject.w
+		public class MetaTBorlandProject : Commons.TSettingsObject.MetaTSettingsObject
 		{
-			public static readonly TBorlandProject.x bs = new TBorlandProject.x();
+			public static readonly TBorlandProject.MetaTBorlandProject Instance = new TBorlandProject.MetaTBorlandProject();
 
-			private x() :
+			private MetaTBorlandProject() :
 				base(typeof(TBorlandProject))
 			{
 			}

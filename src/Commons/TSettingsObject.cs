@@ -14,11 +14,11 @@ namespace Commons
 		/// <summary>
 		/// Class reference: names the settings class that LoadFrom creates.
 		/// </summary>
-		public class w
+		public class MetaTSettingsObject
 		{
 			public readonly System.Type InstanceType;
 
-			protected w(System.Type InstanceType)
+			protected MetaTSettingsObject(System.Type InstanceType)
 			{
 				this.InstanceType = InstanceType;
 			}
@@ -26,7 +26,7 @@ namespace Commons
 
 		private string FileName;
 
-		public static TSettingsObject LoadFrom(TSettingsObject.w ClassRef, string FileName)
+		public static TSettingsObject LoadFrom(TSettingsObject.MetaTSettingsObject ClassRef, string FileName)
 		{
 			TSettingsObject Result;
 

@@ -368,7 +368,7 @@ namespace Main
 		{
 			// Re-reads the options. The filter box and the enabled state of the check box follow
 			// the loaded values.
-			this.Options = TOptions.Load(TOptions.v.bq);
+			this.Options = TOptions.Load(TOptions.MetaTOptions.Instance);
 			this.CheckAppDataClear.Enabled = this.Options.AppDataClear;
 			this.TextFilters.Text = this.Options.Filters;
 		}
@@ -609,7 +609,7 @@ namespace Main
 			
 			try
 			    {
-			        BorlandProject = Commons.TSettingsObject.LoadFrom((Commons.TSettingsObject.w) BorlandProjectSettings.TBorlandProject.x.bs, ProjectPath) as BorlandProjectSettings.TBorlandProject;
+			        BorlandProject = Commons.TSettingsObject.LoadFrom((Commons.TSettingsObject.MetaTSettingsObject) BorlandProjectSettings.TBorlandProject.MetaTBorlandProject.Instance, ProjectPath) as BorlandProjectSettings.TBorlandProject;
 			
 				ProjectPath = System.IO.Path.GetDirectoryName(ProjectPath) + System.IO.Path.DirectorySeparatorChar;
 			
@@ -761,10 +761,10 @@ namespace Main
 			this.PathTable = new System.Collections.Hashtable();
 		
 			// Restores the window size saved by Dispose.
-			this.ApplicationSts = TApplicationSts.Load(TApplicationSts.y.bt);
+			this.ApplicationSts = TApplicationSts.Load(TApplicationSts.MetaTApplicationSts.Instance);
 			this.Size = this.ApplicationSts.MainFormSize;
 		
-			this.Options = TOptions.Load(TOptions.v.bq);
+			this.Options = TOptions.Load(TOptions.MetaTOptions.Instance);
 			this.CheckAppDataClear.Enabled = this.Options.AppDataClear;
 			this.TextFilters.Text = this.Options.Filters;
 		

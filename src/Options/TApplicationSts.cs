@@ -11,11 +11,11 @@ namespace Options
 	[Borland.Delphi.TUnitName("Options")]
 	public class TApplicationSts : Commons.TSettingsObject
 	{
-		public class y : Commons.TSettingsObject.w
+		public class MetaTApplicationSts : Commons.TSettingsObject.MetaTSettingsObject
 		{
-			public static readonly TApplicationSts.y bt = new TApplicationSts.y();
+			public static readonly TApplicationSts.MetaTApplicationSts Instance = new TApplicationSts.MetaTApplicationSts();
 
-			private y() :
+			private MetaTApplicationSts() :
 				base(typeof(TApplicationSts))
 			{
 			}
@@ -23,7 +23,7 @@ namespace Options
 
 		public System.Drawing.Size MainFormSize = new System.Drawing.Size(496, 360);
 
-		public static TApplicationSts Load(TApplicationSts.y ClassRef)
+		public static TApplicationSts Load(TApplicationSts.MetaTApplicationSts ClassRef)
 		{
 			return Commons.TSettingsObject.LoadFrom(ClassRef, System.IO.Path.Combine(System.Windows.Forms.Application.LocalUserAppDataPath, "ApplicationSts.xml")) as TApplicationSts;
 		}

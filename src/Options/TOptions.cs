@@ -11,11 +11,11 @@ namespace Options
 	[Borland.Delphi.TUnitName("Options")]
 	public class TOptions : Commons.TSettingsObject
 	{
-		public class v : Commons.TSettingsObject.w
+		public class MetaTOptions : Commons.TSettingsObject.MetaTSettingsObject
 		{
-			public static readonly TOptions.v bq = new TOptions.v();
+			public static readonly TOptions.MetaTOptions Instance = new TOptions.MetaTOptions();
 
-			private v() :
+			private MetaTOptions() :
 				base(typeof(TOptions))
 			{
 			}
@@ -48,7 +48,7 @@ namespace Options
 			get { return TOptions.Split(this.KnownDirectories); }
 		}
 
-		public static TOptions Load(TOptions.v ClassRef)
+		public static TOptions Load(TOptions.MetaTOptions ClassRef)
 		{
 			return Commons.TSettingsObject.LoadFrom(ClassRef, System.IO.Path.Combine(System.Windows.Forms.Application.UserAppDataPath, "Options.xml")) as TOptions;
 		}
