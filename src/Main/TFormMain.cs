@@ -379,12 +379,8 @@ namespace Main
 		/// </summary>
 		private void CheckAppDataClear_Click(object sender, System.EventArgs e)
 		{
-			System.Windows.Forms.ListViewItem Item;
-			
-			foreach (object o in this.ListFile.Items)
+			foreach (System.Windows.Forms.ListViewItem Item in this.ListFile.Items)
 			    {
-				Item = o as System.Windows.Forms.ListViewItem;
-			
 				if (Item.Tag != null) 
 					Item.Checked = this.CheckAppDataClear.Checked;
 			    }
@@ -609,21 +605,18 @@ namespace Main
 			
 			try
 			    {
-			        BorlandProject = Commons.TSettingsObject.LoadFrom((Commons.TSettingsObject.MetaTSettingsObject) BorlandProjectSettings.TBorlandProject.MetaTBorlandProject.Instance, ProjectPath) as BorlandProjectSettings.TBorlandProject;
+			        BorlandProject = Commons.TSettingsObject.LoadFrom(BorlandProjectSettings.TBorlandProject.MetaTBorlandProject.Instance, ProjectPath) as BorlandProjectSettings.TBorlandProject;
 			
 				ProjectPath = System.IO.Path.GetDirectoryName(ProjectPath) + System.IO.Path.DirectorySeparatorChar;
 			
-				TFileInfo Item;
 				TFileInfo[] FileList = BorlandProject.DelphiDotNet.FileList;
 			    // Sized for every entry, then trimmed to the NoL accepted ones by Array.Resize.
 			    string[] List = new string[FileList != null ? FileList.Length : 0];
 			
 				int NoL = 0;
 				if (FileList != null)
-			foreach (TFileInfo Entry in FileList)
+			foreach (TFileInfo Item in FileList)
 			   {
-			        Item = Entry;
-			
 			        if (System.String.CompareOrdinal(Item.FileName, "") != 0 && System.String.CompareOrdinal(Item.ContainerId, "") == 0) 
 			            {
 			            List[NoL] = ProjectPath + Item.FileName;
