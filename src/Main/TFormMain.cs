@@ -644,12 +644,12 @@ namespace Main
 			string Target = System.IO.Path.GetFileNameWithoutExtension(ProjectPath);
 			int NoD = 0;
 		
-			Paths[NoD] = OpenDirectory_GetAppDataPath(OpenFile_DecodeFileName(System.Windows.Forms.Application.LocalUserAppDataPath, 3), Target);
+			Paths[NoD] = GetAppDataPath(RemovePathTail(System.Windows.Forms.Application.LocalUserAppDataPath, 3), Target);
 		// An empty result is overwritten by the next lookup, because NoD does not advance.
 		if (System.String.CompareOrdinal(Paths[NoD], "") != 0) 
 		             NoD++;
 		
-			Paths[NoD] = OpenDirectory_GetAppDataPath(OpenFile_DecodeFileName(System.Windows.Forms.Application.UserAppDataPath, 3), Target);
+			Paths[NoD] = GetAppDataPath(RemovePathTail(System.Windows.Forms.Application.UserAppDataPath, 3), Target);
 		if (System.String.CompareOrdinal(Paths[NoD], "") != 0) 
 		             NoD++;
 		
@@ -665,7 +665,7 @@ namespace Main
 		{
 			foreach (string Target in System.IO.Directory.GetDirectories(Path))
 			    {
-			    if (this.Options.IsKnowDirectory(Target)) 
+			    if (this.Options.IsKnownDirectory(Target)) 
 			        this.AddDirectoryToList(Target, IsChecked, false);
 			    else
 			        {
@@ -776,7 +776,7 @@ namespace Main
 			    this.TryOpen(Args[1], false);
 		}
 		
-		private static string OpenFile_DecodeFileName(string S, int TailN)
+		private static string RemovePathTail(string S, int TailN)
 		{
 			string Result = S;
 			
@@ -791,7 +791,7 @@ namespace Main
 		/// Target. If none is found there, it compares against child names with their spaces
 		/// removed. Returns "" when nothing matches.
 		/// </summary>
-		private static string OpenDirectory_GetAppDataPath(string Path, string Target)
+		private static string GetAppDataPath(string Path, string Target)
 		{
 			string Result = "";
 		

@@ -56,7 +56,7 @@ namespace Options
 		/// <summary>
 		/// True when the folder's own name is one of the known directories, in any casing.
 		/// </summary>
-		public bool IsKnowDirectory(string Path)
+		public bool IsKnownDirectory(string Path)
 		{
 			string Name = System.IO.Path.GetFileName(Path);
 

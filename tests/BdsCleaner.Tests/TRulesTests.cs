@@ -49,9 +49,9 @@ namespace BdsCleaner.Tests
 		{
 			string Root = TFormHarness.MakeTree("Maker/Delta Tool/1.0/x", "Some Tool Maker/My Epsilon/x", "Other/Zeta/x");
 
-			Assert.Equal(Path.Combine(Root, "Maker", "Delta Tool"), TFormHarness.Call(typeof(Main.TFormMain), "OpenDirectory_GetAppDataPath", Root, "Delta"));
-			Assert.Equal(Path.Combine(Root, "Some Tool Maker", "My Epsilon"), TFormHarness.Call(typeof(Main.TFormMain), "OpenDirectory_GetAppDataPath", Root, "MyEpsilon"));
-			Assert.Equal("", TFormHarness.Call(typeof(Main.TFormMain), "OpenDirectory_GetAppDataPath", Root, "Eta"));
+			Assert.Equal(Path.Combine(Root, "Maker", "Delta Tool"), TFormHarness.Call(typeof(Main.TFormMain), "GetAppDataPath", Root, "Delta"));
+			Assert.Equal(Path.Combine(Root, "Some Tool Maker", "My Epsilon"), TFormHarness.Call(typeof(Main.TFormMain), "GetAppDataPath", Root, "MyEpsilon"));
+			Assert.Equal("", TFormHarness.Call(typeof(Main.TFormMain), "GetAppDataPath", Root, "Eta"));
 		}
 
 		/// <summary>
