@@ -315,7 +315,7 @@ namespace Clearer
             // fraction of the content rather than pixels. The hit area is the bottom
             // autoScrollHitAreaHeight pixels of the visible region.
             double maxBottomScrollThreshold =
-                ((ScrollViewer)scrollViewer).RenderSize.Height +
+                scrollViewer.RenderSize.Height +
                 scrollViewer.VerticalOffset * itemGrid.ActualHeight - autoScrollHitAreaHeight;
 
             double maxTopScrollThreshold =
