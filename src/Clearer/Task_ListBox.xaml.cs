@@ -903,8 +903,7 @@ namespace Clearer
         }
 
         private double idxToPosition(int idx) {
-            double y = idx * itemHeight;
-            return y;
+            return idx * itemHeight;
         }
 
         private void moveItemToIdxPosition(Task_ListBoxItem item, int idx) {
