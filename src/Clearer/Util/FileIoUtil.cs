@@ -57,7 +57,6 @@ namespace Clearer.Util
                 {
                     using (IsolatedStorageFileStream fileStream = isolatedStorage.OpenFile(filename, FileMode.Open, FileAccess.Read))
                     {
-                        StreamReader stream = new StreamReader(fileStream);
                         bitmap.SetSource(fileStream);
                     }
                 }
