@@ -237,12 +237,12 @@ namespace Clearer
                     break;
                 }
                 
-                TaskList_ListBoxItem temp = tasklist_listbox.itemList[i];
-                TaskListData tld = temp.Tag as TaskListData;
+                TaskList_ListBoxItem item = tasklist_listbox.itemList[i];
+                TaskListData tld = item.Tag as TaskListData;
 
                 // Counts open tasks only up to the first completed one, which relies on completed
                 // tasks being kept after open ones. For example, open, open, done, open counts 2.
-                int temp2 = 0;
+                int openTaskCount = 0;
                 foreach (TaskData td in tld.taskDataList)
                 {
                     if (td.isCompleted)
@@ -251,17 +251,17 @@ namespace Clearer
                         break;
                     }
 
-                    temp2++;
+                    openTaskCount++;
                 }
 
                 // Lists with zero open tasks take no tile slot, and only the first four lists that
                 // have some are shown.
-                setTileTxt(temp.text.Text, temp2);
-                count += temp2;
+                setTileTxt(item.text.Text, openTaskCount);
+                count += openTaskCount;
 
                 // The title is taken from the on-screen text box so renames are saved; the task
                 // list instance itself is shared with the item, not copied.
-                data.Add(new TaskListData { title = temp.text.Text, taskDataList = tld.taskDataList, colour = tld.colour, opacity = tld.opacity, imgFilename = tld.imgFilename, isColourBkgrd = tld.isColourBkgrd, isUsingGradient = tld.isUsingGradient });
+                data.Add(new TaskListData { title = item.text.Text, taskDataList = tld.taskDataList, colour = tld.colour, opacity = tld.opacity, imgFilename = tld.imgFilename, isColourBkgrd = tld.isColourBkgrd, isUsingGradient = tld.isUsingGradient });
             }
             // FileMode.Create truncates, so a shorter list never leaves old XML behind the new
             // document.
